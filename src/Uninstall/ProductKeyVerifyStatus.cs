@@ -1,0 +1,11 @@
+namespace Installer
+{
+    public enum ProductKeyVerifyStatus
+    {
+        NotSet,
+        VerifiedOk,
+        VerifiedFail,
+        NeedVerify,
+        Verifying,
+    }
+}

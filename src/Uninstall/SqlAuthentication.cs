@@ -1,0 +1,9 @@
+namespace Installer
+{
+    public enum SqlAuthentication
+    {
+        NotSet,
+        UseWindow,
+        UsePassword,
+    }
+}
