@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -26,6 +27,10 @@ namespace Installer
             }
             InitializeComponent();   
 
+            BannerFrame.Navigate(new UninstallBanner());
+            // the page reads the button panel while it initializes, and a frame shows its content only once its navigation completes
+            ButtonFrame.Navigated += (sender, e) => NavPageFrame.Navigate(new UninstallConfigPage());
+            ButtonFrame.Navigate(new UninstallButtonPanel());
         }
 
         private void NaviFrame_Navigated(object sender, NavigationEventArgs e)
@@ -65,6 +70,18 @@ namespace Installer
         {
             Topmost = false;
             GlobalLog.Log(GlobalLog.LogLevel.Debug, string.Format("Uninstall UninstWindow1 is not TopMost false in Window_Loaded"));
+        }
+
+        /// <summary>
+        /// The window stays open while the page says it cannot cancel (a running uninstall is being canceled).
+        /// </summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            IPageInFrame page = NavPageFrame.Content as IPageInFrame;
+            if (page != null && !page.CanCancel())
+            {
+                e.Cancel = true;
+            }
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

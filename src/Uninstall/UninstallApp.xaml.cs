@@ -60,6 +60,7 @@ namespace Installer
             GlobalPropertyStore global = new GlobalPropertyStore(xGlobal, true);
 
             Application.Current.Properties["GlobalXml"] = global.GlobalElement;
+            Application.Current.Properties["GlobalProp"] = global;
             GlobalLog.Log(GlobalLog.LogLevel.Debug, string.Format("Global is set."), global.GlobalElement);
 
             this.SetLanguage(global);

@@ -162,6 +162,7 @@ namespace Installer
                     UninstResources.ResourceUninst.ResourceManager,
                     UninstResourcesCustom.ResourceUninst.ResourceManager);
             }
+            this.passedMode = PassedMode.NotSet;
             XElement requestListConfigXml = this.GetPresetRequestListParm();
             this.brokerUser.PresetRequestList(requestListConfigXml);
             if (this.brokerUser.RunBroker() == true)

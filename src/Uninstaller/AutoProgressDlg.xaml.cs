@@ -4,15 +4,12 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Windows;
 using BrokerRequests;
-using InstallTools;
 using Installer.InstallerUtil;
 using System.Xml;
 using System.IO;
-using Installer.InstallTools;
 using System.Diagnostics.CodeAnalysis;
 using InstallTools.Utility;
 using System.Resources;
-using Constants;
 
 namespace Installer
 {
@@ -182,7 +179,7 @@ namespace Installer
                 {
                     switch (arg.Result)
                     {
-                        case RequestResultState.Timeout:
+                        case RequestResultState.TimeOut:
                             Info.Text = InstResources.ResourceStrings.Timeout;
                             ProgressBar1.IsIndeterminate = false;
                             this.ProgressBar1.Maximum = 100;
@@ -195,11 +192,11 @@ namespace Installer
                                                         "Attached request return XML",
                                                         arg.RequestElement);
                             break;
-                        case RequestResultState.UserCancel:
+                        case RequestResultState.Canceled:
                             DialogResult = false;
                             DialogErrorCode = ErrorCode.UserCancel;
                             break;
-                        case RequestResultState.Fail:
+                        case RequestResultState.Failed:
                             DialogResult = false;
                             DialogErrorCode = ErrorCode.Fail;
                             GlobalLog.Log(GlobalLog.LogLevel.Warning, 

@@ -44,7 +44,7 @@ namespace Installer.DataBinding
                     return new BitmapImage(new Uri(@"Images/Warning.png", UriKind.Relative));
                 
                 case RequestStatus.Pending:
-                    return new BitmapImage(new Uri(@"", UriKind.Relative));
+                    return null;
 
                 case RequestStatus.Running:
                     return new BitmapImage(new Uri(@"Images/Running.png", UriKind.Relative));
