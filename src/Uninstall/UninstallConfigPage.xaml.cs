@@ -190,6 +190,8 @@ namespace Installer
                     break;
 
                 case RequestResultState.Failed:
+                case RequestResultState.TimeOut:
+                case RequestResultState.Canceled:
                     GlobalLog.Log(this, GlobalLog.LogLevel.Warning, "In Config Page request fail. Attached xArg.", requestResult.RequestElement);
                     this.passedMode = PassedMode.Fail;
                     break;
