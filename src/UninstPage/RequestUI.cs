@@ -31,9 +31,9 @@ namespace Installer
         private string requestMessage_priv;
         private RequestStatus status_priv;
         private int progressStep_priv;
-        private bool isDeterminateProgress_priv;
+        private bool isIndeterminateProgress_priv;
         private Visibility visibilityProgress_priv;
-        private bool isCancelEnalbe_priv;
+        private bool isCancelEnable_priv;
 
         public int SeqId { get; set; }
         public string RequestMessage
@@ -77,7 +77,7 @@ namespace Installer
                         case RequestStatus.Failed:
                         case RequestStatus.Canceled:
                         case RequestStatus.Warning:
-                            IsDeterminateProgress = false;
+                            IsIndeterminateProgress = false;
                             TotalProgressSteps = 100;
                             ProgressStep = 100;
                             VisibilityProgress = Visibility.Visible;
@@ -152,19 +152,19 @@ namespace Installer
 
         }
 
-        public bool IsDeterminateProgress
+        public bool IsIndeterminateProgress
         {
             get
             {
-                return isDeterminateProgress_priv;
+                return isIndeterminateProgress_priv;
             }
 
             set
             {
-                if (isDeterminateProgress_priv != value)
+                if (isIndeterminateProgress_priv != value)
                 {
-                    isDeterminateProgress_priv = value;
-                    OnPropertyChanged(new PropertyChangedEventArgs("IsDeterminateProgress"));
+                    isIndeterminateProgress_priv = value;
+                    OnPropertyChanged(new PropertyChangedEventArgs("IsIndeterminateProgress"));
                 }
             }
 
@@ -192,14 +192,14 @@ namespace Installer
         {
             get
             {
-                return isCancelEnalbe_priv;
+                return isCancelEnable_priv;
             }
 
             set
             {
-                if (isCancelEnalbe_priv != value)
+                if (isCancelEnable_priv != value)
                 {
-                    isCancelEnalbe_priv = value;
+                    isCancelEnable_priv = value;
                     OnPropertyChanged(new PropertyChangedEventArgs("IsCancelEnable"));
                 }
             }

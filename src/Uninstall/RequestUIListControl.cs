@@ -67,7 +67,7 @@ namespace Installer
                     break;
 
                 case "ProgressChange":
-                    if (request.IsDeterminateProgress == true)
+                    if (request.IsIndeterminateProgress == true)
                     {
                         break;
                     }
@@ -79,7 +79,7 @@ namespace Installer
                     break;
 
                 case "ResetProgressBarTotalTicks":
-                    if (request.IsDeterminateProgress == false)
+                    if (request.IsIndeterminateProgress == false)
                     {
                         int totalTicks = Int32.Parse(element.Attribute("TotalTicks").Value);
                         if (totalTicks == 0)
@@ -88,7 +88,7 @@ namespace Installer
                         }
                         request.TotalProgressSteps = totalTicks;
                         request.ProgressStep = 0;
-                        request.IsDeterminateProgress = false;
+                        request.IsIndeterminateProgress = false;
                         request.VisibilityProgress = Visibility.Visible;
                     }
                     break;
@@ -123,11 +123,11 @@ namespace Installer
             switch (requestProgressBar)
             {
                 case "Progress":
-                    request.IsDeterminateProgress = false;
+                    request.IsIndeterminateProgress = false;
                     request.VisibilityProgress = Visibility.Visible;
                     break;
                 case "Animation":
-                    request.IsDeterminateProgress = true;
+                    request.IsIndeterminateProgress = true;
                     request.VisibilityProgress = Visibility.Visible;
                     break;
                 case "None":
@@ -156,9 +156,9 @@ namespace Installer
             }
 
             request.ReturnAttach = requestResult;
-            if (request.IsDeterminateProgress == true)
+            if (request.IsIndeterminateProgress == true)
             {
-                request.IsDeterminateProgress = false;
+                request.IsIndeterminateProgress = false;
             }
 
             switch (requestResult.Result)
@@ -238,7 +238,7 @@ namespace Installer
                     requestUI.ProgressInfo = string.Empty;
                     requestUI.ProgressStep = 0;
                     requestUI.TotalProgressSteps = 100;
-                    requestUI.IsDeterminateProgress = false;
+                    requestUI.IsIndeterminateProgress = false;
                     requestUI.RequestMessage = string.Empty;
                 }
                 catch (ArgumentNullException)
