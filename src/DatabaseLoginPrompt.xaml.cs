@@ -261,7 +261,7 @@ namespace Installer
         /// <summary>
         /// Use Windows authentication.
         /// </summary>
-        private void UseWindowsAuthenticaton()
+        private void UseWindowsAuthentication()
         {
             this.DbLoginID.Text = WindowsIdentity.GetCurrent().Name;
             this.DbLoginPassword.Password = string.Empty;
@@ -278,7 +278,7 @@ namespace Installer
         {
             if (string.Equals(this.ServerLoginTypeCombo.SelectedValue.ToString(), "WindowsAuthenticationMode"))
             {
-                this.UseWindowsAuthenticaton();
+                this.UseWindowsAuthentication();
             }
             else
             {
