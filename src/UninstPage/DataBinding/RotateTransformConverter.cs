@@ -28,22 +28,22 @@ namespace Installer.DataBinding
         /// <returns></returns>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var rott = new RotateTransform(0, 10, 10);
+            var rotation = new RotateTransform(0, 10, 10);
 
             if ((RequestStatus)value == RequestStatus.Running)
             {
-                rott = new RotateTransform(180, 10, 10);
-                var an = new DoubleAnimation
+                rotation = new RotateTransform(180, 10, 10);
+                var animation = new DoubleAnimation
                              {
                                  From = 0,
                                  To = 360,
                                  Duration = TimeSpan.FromSeconds(1),
                                  RepeatBehavior = RepeatBehavior.Forever
                              };
-                rott.BeginAnimation(RotateTransform.AngleProperty, an);
+                rotation.BeginAnimation(RotateTransform.AngleProperty, animation);
             }
                        
-            return rott;
+            return rotation;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
