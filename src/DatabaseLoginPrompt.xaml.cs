@@ -402,7 +402,6 @@ namespace Installer
 
         public string GenerateConnectionString()
         {
-            string connectionString = string.Empty;
             DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
             builder["server"] = this.Server ?? string.Empty;
             builder["database"] = "master";
@@ -417,9 +416,7 @@ namespace Installer
                 builder["pwd"] = this.Password ?? string.Empty;
             }
 
-            connectionString = builder.ConnectionString + ";";
-
-            return connectionString;
+            return builder.ConnectionString + ";";
         }
 
         /// <summary>

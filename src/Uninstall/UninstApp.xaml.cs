@@ -18,8 +18,7 @@ namespace Installer
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             string mainConfigXmlFile = null;
-            string txt = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            string path = Path.GetDirectoryName(txt);
+            string path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             Application.Current.Properties["MainPath"] = path;
             string configFileFullName;
             if (mainConfigXmlFile != null)
@@ -72,7 +71,6 @@ namespace Installer
             else
             {
                 GlobalLog.Log(this, GlobalLog.LogLevel.Error, string.Format("Uninstall is called, but it is called with less than 1 Arg. The Args are supposed to be Args[0] = IONEEM"));
-                string productName = LocalizationString.GetGeneralString("this_application");
             }
 
             string productUninstTitle = UninstResourcesCustom.ResourceUninst.ResourceManager.GetString("UninstallProduct");

@@ -232,8 +232,6 @@ namespace Installer
                 this.CheckFailStack.Visibility = Visibility.Visible;
                 this.CheckPassStack.Visibility = Visibility.Hidden;
             }
-
-            UninstWindow1 mainFrame = (UninstWindow1)Application.Current.MainWindow;
         }
 
         public void NotifyBrokerRequestStarted()
@@ -252,7 +250,6 @@ namespace Installer
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            UninstWindow1 mainWindow = (UninstWindow1)Application.Current.MainWindow;
         }
 
         #region IPageInFrame Members

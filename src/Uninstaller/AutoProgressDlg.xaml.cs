@@ -53,8 +53,7 @@ namespace Installer
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             // canceling takes time, update the info text before canceling
-            string text = InstResources.ResourceStrings.Canceling;
-            Info.Text = text;
+            Info.Text = InstResources.ResourceStrings.Canceling;
             // cancel button is disabled until the request is done
             CancelClose.IsEnabled = false;
             DialogErrorCode = ErrorCode.UserCancel;
