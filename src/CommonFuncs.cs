@@ -127,13 +127,15 @@ namespace Installer
 
         public static bool RegistryValueExists(string regRoot, string regKey)
         {
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(regRoot);
-            if (key != null)
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(regRoot))
             {
-                // Determine whether the specific registry value exists
-                if (key.GetValue(regKey) != null)
+                if (key != null)
                 {
-                    return true;
+                    // Determine whether the specific registry value exists
+                    if (key.GetValue(regKey) != null)
+                    {
+                        return true;
+                    }
                 }
             }
 
@@ -146,8 +148,8 @@ namespace Installer
             if (!String.IsNullOrEmpty(setupType))
             {
                 keyGenerated = 
-                    ("AppServer|ApplicationServer|WebApp".IndexOf(setupType, StringComparison.OrdinalIgnoreCase) > -1) || 
-                    ("Standalone|Primary".IndexOf(setupType, StringComparison.OrdinalIgnoreCase) > -1);
+                    "AppServer|ApplicationServer|WebApp".Split('|').Contains(setupType, StringComparer.OrdinalIgnoreCase) || 
+                    "Standalone|Primary".Split('|').Contains(setupType, StringComparer.OrdinalIgnoreCase);
 
             }
             return keyGenerated;
@@ -253,7 +255,11 @@ namespace Installer
         private static string LoadCipherTextValueFromRegistry(string regKey, string valueName)
         {
             string result = string.Empty;
-            byte[] cipherText = (byte[])Registry.LocalMachine.OpenSubKey(regKey).GetValue(valueName);
+            byte[] cipherText;
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(regKey))
+            {
+                cipherText = (byte[])key.GetValue(valueName);
+            }
             if (cipherText != null) { result = Convert.ToBase64String(cipherText); }
             return result;
         }

@@ -47,20 +47,25 @@ namespace Installer
 
             tt.IsOpen = true;
 
-            control.GotFocus += (object sender, RoutedEventArgs eventArgs) =>
+            RoutedEventHandler gotFocus = null;
+            gotFocus = (object sender, RoutedEventArgs eventArgs) =>
             {
+                control.GotFocus -= gotFocus;
                 if (null != tt)
                 {
                     tt.IsOpen = false;
                     tt = null;
                 }
             };
+            control.GotFocus += gotFocus;
 
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = new TimeSpan(0, 0, timeSec);
             timer.IsEnabled = true;
             timer.Tick += (object timerSender, EventArgs timerArgs) =>
             {
+                timer.Stop();
+                control.GotFocus -= gotFocus;
                 if (null != tt)
                 {
                     tt.IsOpen = false;
